@@ -7,7 +7,7 @@ namespace SideStreet;
 /// <summary>
 /// Module toggles only. One flag per module, named so the config reads as a list of behaviours.
 /// </summary>
-public interface IPatchToggleBindings
+public interface IPluginBindings
 {
     /// <summary>
     /// Each binding takes a default, a description and a config key; the leading underscore groups
