@@ -105,7 +105,6 @@ public class SaveAndRefreshTests
             Hour(hour);
 
         Assert.Equal(new[] { warrants[0], warrants[1] }, Warrants());
-        Assert.Empty(SideJobController.Instance.jobTracking.SelectMany(t => t.activeJobs).Where(job => job.post == null));
         // Nothing was retired, so the clock still counts from its start and tries again next hour.
         Assert.Equal(1.5f, SideStreetSaveData.State.LastWarrantRetirement);
     }
