@@ -334,6 +334,7 @@ internal static class CaseDesign
 
     private static void Log(SideJob job, int pool, System.Collections.Generic.List<Lead> chosen, Result result)
     {
+        Plugin.Log.LogInfo($"Job {job.jobID} ({job.preset.name}): {result} in a pool of {pool}, leads {string.Join(", ", chosen.ConvertAll(lead => lead.Tag.ToString()))}");
     }
 
     private static void Shuffle(System.Collections.Generic.List<Lead> list)
