@@ -66,7 +66,7 @@ public class SideJobController
     public void JobCreationCheck()
     {
         List<Citizen> citizens = CityData.Instance.citizenDirectory;
-        foreach (JobTracking tracking in jobTracking.ToArray())
+        foreach (JobTracking tracking in jobTracking)
         {
             if (tracking.preset.disabled || citizens.Count < 2
                 || tracking.activeJobs.Count >= tracking.preset.GetFrequencyForSocialCreditLevel())

@@ -54,6 +54,12 @@ public class BriefingTests
         Lib.SaveGame.ReportLoading(save);
         CasePanelController.Instance.UpdatePinned();
         Assert.IsType<EvidenceCitizen>(GameplayController.Instance.evidenceDictionary[briefingID]);
+
+        // Saved links to the card find it rebuilt before them.
+        GameplayController.Instance.evidenceDictionary.Remove(briefingID);
+        Lib.SaveGame.ReportLoading(save);
+        Fact link = EvidenceCreator.Instance.CreateFactFromSerializedString($"CustomLink|{briefingID}|{job.purp.home.evidenceEntry.evID}");
+        Assert.Same(job.purp, ((EvidenceCitizen)link.fromEvidence).citizen);
     }
 
     [Fact]
@@ -68,23 +74,6 @@ public class BriefingTests
         Assert.Contains(Key.description, job.preset.informationAcquisitionLeads[0].keys);
         Assert.Single(job.thisCase.caseElements, element => element.id == "SideStreetBriefing" + job.jobID);
         Assert.Contains(EvidenceCreator.Instance.facts, fact => fact.name == "WorksAtBuilding");
-    }
-
-    [Fact]
-    public void SavedLinksFindTheBriefingRebuiltBeforeThemAfterALoad()
-    {
-        City city = PluginFixture.NewCity();
-        SideJob job = JobWithLeads(city, JobPreset.DifficultyTag.Easy);
-        job.OnAcquireJobInfo("");
-        string briefingID = "SideStreetBriefing" + job.jobID;
-        string save = Path.Combine("saves", "links.sod");
-        Lib.SaveGame.ReportSaved(save);
-        GameplayController.Instance.evidenceDictionary.Remove(briefingID);
-        Lib.SaveGame.ReportLoading(save);
-
-        Fact link = EvidenceCreator.Instance.CreateFactFromSerializedString($"CustomLink|{briefingID}|{job.purp.home.evidenceEntry.evID}");
-        Assert.NotNull(link);
-        Assert.Same(job.purp, ((EvidenceCitizen)link.fromEvidence).citizen);
     }
 
     [Fact]
