@@ -8,36 +8,19 @@ namespace SideStreet.Tests;
 [Collection("plugin")]
 public class BoardTests
 {
-    private static System.Collections.Generic.List<SideJob> Active() =>
-        SideJobController.Instance.jobTracking.SelectMany(t => t.activeJobs).ToList();
-
-    private static void AddWarrantPresets(City city)
-    {
-        city.AddPreset("WarrantEasy", "Arrest", JobPreset.DifficultyTag.Easy);
-        city.AddPreset("WarrantMedium", "Arrest", JobPreset.DifficultyTag.MediumDeadDrop);
-        city.AddPreset("WarrantHard", "Arrest", JobPreset.DifficultyTag.Hard);
-        city.AddPreset("WarrantExtreme", "Arrest", JobPreset.DifficultyTag.Extreme);
-    }
-
-    private static void Checks(int count)
-    {
-        for (int i = 0; i < count; i++)
-            SideJobController.Instance.JobCreationCheck();
-    }
-
     [Fact]
     public void WarrantsFollowPopulationAtCityHallAndOtherJobsStayOffIt()
     {
         City city = PluginFixture.NewCity(citizens: 300);
-        AddWarrantPresets(city);
+        PluginFixture.AddWarrantPresets(city);
         city.AddPreset("Theft", "Theft", JobPreset.DifficultyTag.CarInteriorDropOff, frequency: 2);
 
-        Checks(5);
+        PluginFixture.Checks(5);
 
-        var warrants = Active().Where(job => job.preset.caseName == "Arrest").ToList();
+        var warrants = PluginFixture.ActiveJobs().Where(job => job.preset.caseName == "Arrest").ToList();
         Assert.Equal(3, warrants.Count);
         Assert.All(warrants, job => Assert.Same(city.CityHallBoard, job.post.furnitureParent));
-        var others = Active().Where(job => job.preset.caseName == "Theft").ToList();
+        var others = PluginFixture.ActiveJobs().Where(job => job.preset.caseName == "Theft").ToList();
         Assert.Equal(2, others.Count);
         Assert.All(others, job => Assert.Contains(job.post.furnitureParent, city.OtherBoards));
         // The least filled board first: one job on each of the two other boards.
@@ -79,18 +62,18 @@ public class BoardTests
     public void NoNewWarrantWithoutAFreeCityHallSlotAndTheExcessReadsOneFewer()
     {
         City city = PluginFixture.NewCity(citizens: 300, cityHallSlots: 2);
-        AddWarrantPresets(city);
+        PluginFixture.AddWarrantPresets(city);
 
-        Checks(4);
-        Assert.Equal(2, Active().Count);
+        PluginFixture.Checks(4);
+        Assert.Equal(2, PluginFixture.ActiveJobs().Count);
         city.CityHallBoard.furniture.subObjects.Add(new FurniturePreset.SubObject { preset = city.PostingSlot });
-        Checks(2);
-        Assert.Equal(3, Active().Count);
+        PluginFixture.Checks(2);
+        Assert.Equal(3, PluginFixture.ActiveJobs().Count);
 
         // The city shrinks to two warrants' worth: the first standing recipe reads one fewer.
         CityData.Instance.citizenDirectory.RemoveRange(0, 100);
         SideJobController.Instance.JobCreationCheck();
-        Assert.Equal(3, Active().Count);
+        Assert.Equal(3, PluginFixture.ActiveJobs().Count);
         JobPreset first = SideJobController.Instance.jobTracking.First(t => t.activeJobs.Count > 0).preset;
         Assert.Equal(0, first.GetFrequencyForSocialCreditLevel());
     }

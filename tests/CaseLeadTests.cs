@@ -64,15 +64,14 @@ public class CaseLeadTests
         Console.SetOut(log);
         try
         {
-            for (int i = 0; i < 4; i++)
-                SideJobController.Instance.JobCreationCheck();
+            PluginFixture.Checks(4);
         }
         finally
         {
             Console.SetOut(console);
         }
 
-        var jobs = SideJobController.Instance.jobTracking.SelectMany(t => t.activeJobs).ToList();
+        var jobs = PluginFixture.ActiveJobs();
         Assert.True(jobs.Count >= 16);
         foreach (SideJob job in jobs)
         {
@@ -192,7 +191,7 @@ public class CaseLeadTests
         var citizens = CityData.Instance.citizenDirectory;
         citizens[0].acquaintances.Add(new Acquaintance { with = citizens[1] });
         controller.JobCreationCheck();
-        Assert.Equal(new[] { carDrop, circle }, controller.jobTracking.SelectMany(t => t.activeJobs).Select(job => job.preset));
+        Assert.Equal(new[] { carDrop, circle }, PluginFixture.ActiveJobs().Select(job => job.preset));
         Assert.Single(hard.informationAcquisitionLeads);
     }
 }

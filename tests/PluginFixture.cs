@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using SideStreet.Example;
@@ -33,6 +34,23 @@ public class PluginFixture
         SetStatic(typeof(Patches.SideJobPatches.CaseDifficultyLeads.MatchLocationToPool), "rewritten", false);
         SetStatic(typeof(Core.SyncDiskThemes), "hardestTierByCase", null);
         return city;
+    }
+
+    public static System.Collections.Generic.List<SideJob> ActiveJobs() =>
+        SideJobController.Instance.jobTracking.SelectMany(t => t.activeJobs).ToList();
+
+    public static void AddWarrantPresets(City city)
+    {
+        city.AddPreset("WarrantEasy", "Arrest", JobPreset.DifficultyTag.Easy);
+        city.AddPreset("WarrantMedium", "Arrest", JobPreset.DifficultyTag.MediumDeadDrop);
+        city.AddPreset("WarrantHard", "Arrest", JobPreset.DifficultyTag.Hard);
+        city.AddPreset("WarrantExtreme", "Arrest", JobPreset.DifficultyTag.Extreme);
+    }
+
+    public static void Checks(int count)
+    {
+        for (int i = 0; i < count; i++)
+            SideJobController.Instance.JobCreationCheck();
     }
 
     private static void SetStatic(Type type, string field, object value) =>

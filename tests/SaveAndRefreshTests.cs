@@ -48,17 +48,11 @@ public class SaveAndRefreshTests
         Assert.Empty(SideStreetSaveData.State.VialJobs);
     }
 
-    private static System.Collections.Generic.List<SideJob> Warrants() =>
-        SideJobController.Instance.jobTracking.SelectMany(t => t.activeJobs).ToList();
-
     private static City CityWithWarrants()
     {
         City city = PluginFixture.NewCity(citizens: 300);
-        city.AddPreset("WarrantEasy", "Arrest", JobPreset.DifficultyTag.Easy);
-        city.AddPreset("WarrantMedium", "Arrest", JobPreset.DifficultyTag.MediumDeadDrop);
-        city.AddPreset("WarrantHard", "Arrest", JobPreset.DifficultyTag.Hard);
-        for (int i = 0; i < 3; i++)
-            SideJobController.Instance.JobCreationCheck();
+        PluginFixture.AddWarrantPresets(city);
+        PluginFixture.Checks(3);
         Lib.Time.ReportClock();
         return city;
     }
@@ -73,20 +67,20 @@ public class SaveAndRefreshTests
     public void OneWarrantAwayFromThePlayerIsRetiredEverySixHours()
     {
         CityWithWarrants();
-        var warrants = Warrants();
+        var warrants = PluginFixture.ActiveJobs();
         Assert.Equal(3, warrants.Count);
         warrants[0].post.node = new NewNode { gameLocation = Player.Instance.currentGameLocation };
 
         var retiredAt = new System.Collections.Generic.List<int>();
         for (int hour = 1; hour <= 20; hour++)
         {
-            int before = Warrants().Count;
+            int before = PluginFixture.ActiveJobs().Count;
             Hour(hour);
-            if (Warrants().Count < before) retiredAt.Add(hour);
+            if (PluginFixture.ActiveJobs().Count < before) retiredAt.Add(hour);
         }
 
         Assert.Equal(new[] { 7, 13 }, retiredAt);
-        Assert.Equal(new[] { warrants[0] }, Warrants());
+        Assert.Equal(new[] { warrants[0] }, PluginFixture.ActiveJobs());
         Assert.Null(warrants[1].post);
         Assert.Equal(2, SideJobController.Instance.jobTracking.Sum(t => t.endedJobs.Count));
     }
@@ -95,7 +89,7 @@ public class SaveAndRefreshTests
     public void AcceptedWarrantsStayAndUnplacedOnesAreEnded()
     {
         CityWithWarrants();
-        var warrants = Warrants();
+        var warrants = PluginFixture.ActiveJobs();
         warrants[0].accepted = true;
         warrants[1].accepted = true;
         warrants[2].post.Delete();
@@ -104,7 +98,7 @@ public class SaveAndRefreshTests
         for (int hour = 1; hour <= 7; hour++)
             Hour(hour);
 
-        Assert.Equal(new[] { warrants[0], warrants[1] }, Warrants());
+        Assert.Equal(new[] { warrants[0], warrants[1] }, PluginFixture.ActiveJobs());
         // Nothing was retired, so the clock still counts from its start and tries again next hour.
         Assert.Equal(1.5f, SideStreetSaveData.State.LastWarrantRetirement);
     }
