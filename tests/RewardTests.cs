@@ -63,6 +63,12 @@ public class RewardTests
             SideJob vanilla = NewJob(city.AddPreset("WarrantExpert", "Arrest", JobPreset.DifficultyTag.Expert));
             Assert.Null(vanilla.rewardSyncDisk);
             Assert.Equal(500, vanilla.reward);
+            // A vanilla empty disk is no disk: the pay stays whole and the vial is rolled.
+            vanilla.rewardSyncDisk = "";
+            SideStreetSaveData.State.VialJobs.Clear();
+            vanilla.GenerateResolveQuestions(true);
+            Assert.Equal(500, vanilla.reward);
+            Assert.Contains(vanilla.jobID, SideStreetSaveData.State.VialJobs);
         }
         finally
         {

@@ -71,12 +71,12 @@ namespace SideStreet.Patches.SideJobPatches {
                 __instance.rewardSyncDisk = theme;
 
                 // Only touch the payout when a disk was or is part of the reward
-                if (keepDisk || theme != null)
-                    AdjustQuestions(__instance, theme != null);
+                if (keepDisk || !string.IsNullOrEmpty(theme))
+                    AdjustQuestions(__instance, !string.IsNullOrEmpty(theme));
 
                 // The vial is only offered on jobs without a disk, and is kept in save data by job
                 // ID.
-                if (theme == null && Toolbox.Instance.Rand(0f, 1f) < VialChance)
+                if (string.IsNullOrEmpty(theme) && Toolbox.Instance.Rand(0f, 1f) < VialChance)
                     SideStreetSaveData.State.VialJobs.Add(__instance.jobID);
             }
 
