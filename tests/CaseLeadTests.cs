@@ -103,7 +103,7 @@ public class CaseLeadTests
     }
 
     [Fact]
-    public void CloneNeighboursLeaveSixCluesAndAFingerprint()
+    public void CloneNeighboursLeaveFiveCluesAndAFingerprint()
     {
         City city = PluginFixture.NewCity();
         var citizens = CityData.Instance.citizenDirectory;
@@ -115,8 +115,8 @@ public class CaseLeadTests
             citizen.job = citizens[0].job;
         }
         SideJob job = new SideJob(city.AddPreset("Floor", "Errand", Tier.CarInteriorDropOff), citizens[20], citizens[0]);
-        Assert.Equal(7, job.appliedBasicLeads.Count);
-        Assert.Equal(Pool.Fingerprint, job.appliedBasicLeads[6]);
+        Assert.Equal(6, job.appliedBasicLeads.Count);
+        Assert.Equal(Pool.Fingerprint, job.appliedBasicLeads[5]);
         Assert.Contains(Evidence.DataKey.fmName, job.leadKeys);
     }
 

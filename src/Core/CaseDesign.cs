@@ -105,9 +105,10 @@ internal static class CaseDesign
         }
 
         // When the leads cannot rule out everyone, a fingerprint is added; it matches only the
-        // perp, so the result becomes Solvable.
+        // perp, so the result becomes Solvable. The last leads make room for it within MaxClues.
         if (result == Result.Unsolvable)
         {
+            if (chosen.Count >= MaxClues) chosen.RemoveRange(MaxClues - 1, chosen.Count - MaxClues + 1);
             chosen.Add(Fingerprint); // a fingerprint always singles out the perp
             result = Result.Solvable;
         }
