@@ -130,8 +130,7 @@ internal static class CaseDesign
         System.Collections.Generic.List<Human> survivors = others;
         for (int i = 0; i < core.Count; i++)
         {
-            // The cap of six matches MaxClues but is written out separately here.
-            if (survivors.Count == 0 || chosen.Count >= 6) break;
+            if (survivors.Count == 0 || chosen.Count >= MaxClues) break;
             chosen.Add(core[i]);
             survivors = Narrow(perp, survivors, core[i]);
         }
