@@ -41,7 +41,7 @@ internal static class SideStreetSaveData
         }
         catch (IOException ex)
         {
-            PluginController<Plugin, IPluginBindings>.Log.LogWarning($"Could not write {FileName}: {ex.Message}");
+            Plugin.Log.LogWarning($"Could not write {FileName}: {ex.Message}");
         }
     }
 
@@ -66,11 +66,11 @@ internal static class SideStreetSaveData
         }
         catch (JsonException ex)
         {
-            PluginController<Plugin, IPluginBindings>.Log.LogWarning($"Could not read {FileName}, starting fresh: {ex.Message}");
+            Plugin.Log.LogWarning($"Could not read {FileName}, starting fresh: {ex.Message}");
         }
         catch (IOException ex)
         {
-            PluginController<Plugin, IPluginBindings>.Log.LogWarning($"Could not read {FileName}, starting fresh: {ex.Message}");
+            Plugin.Log.LogWarning($"Could not read {FileName}, starting fresh: {ex.Message}");
         }
         // Reached when the file is missing or unreadable; the previous save's state is never
         // carried over.

@@ -77,7 +77,7 @@ internal static class TargetBriefings
             "citizen", id, who, who, who, null, null, true, null);
         if (evidence == null)
         {
-            PluginController<Plugin, IPluginBindings>.Log.LogWarning($"Could not create the briefing evidence {id}");
+            Plugin.Log.LogWarning($"Could not create the briefing evidence {id}");
         }
         return evidence;
     }

@@ -101,7 +101,7 @@ internal static class CaseDifficultyLeads
 
             if (!shaped)
             {
-                PluginController<Plugin, IPluginBindings>.Log.LogWarning(
+                Plugin.Log.LogWarning(
                     $"{preset.name} leads are not in vanilla's shape, location left as is");
                 return;
             }
