@@ -31,24 +31,24 @@ internal static class CaseDesign
     /// <summary>IDs of jobs whose perp does not fit the limits of the job's suspect pool.</summary>
     internal static readonly System.Collections.Generic.HashSet<int> PendingReject = new();
 
-    private static readonly Lead Hair = L(JobPreset.BasicLeadPool.Hair, Evidence.DataKey.hair);
-    private static readonly Lead Eyes = L(JobPreset.BasicLeadPool.Eyes, Evidence.DataKey.eyes);
-    private static readonly Lead Build = L(JobPreset.BasicLeadPool.Build, Evidence.DataKey.build);
-    private static readonly Lead Height = L(JobPreset.BasicLeadPool.Height, Evidence.DataKey.height);
+    private static readonly Lead Hair = NewLead(JobPreset.BasicLeadPool.Hair, Evidence.DataKey.hair);
+    private static readonly Lead Eyes = NewLead(JobPreset.BasicLeadPool.Eyes, Evidence.DataKey.eyes);
+    private static readonly Lead Build = NewLead(JobPreset.BasicLeadPool.Build, Evidence.DataKey.build);
+    private static readonly Lead Height = NewLead(JobPreset.BasicLeadPool.Height, Evidence.DataKey.height);
     /// <summary>
     /// Notable reveals two keys, and a suspect matches it only when both glasses and beard agree
     /// with the perp.
     /// </summary>
-    private static readonly Lead Notable = L(JobPreset.BasicLeadPool.Notable, Evidence.DataKey.glasses, Evidence.DataKey.beard);
-    private static readonly Lead Shoe = L(JobPreset.BasicLeadPool.Shoes, Evidence.DataKey.shoeSize);
-    private static readonly Lead Blood = L(JobPreset.BasicLeadPool.Blood, Evidence.DataKey.bloodType);
-    private static readonly Lead Age = L(JobPreset.BasicLeadPool.Age, Evidence.DataKey.age);
-    private static readonly Lead Salary = L(JobPreset.BasicLeadPool.Salary, Evidence.DataKey.salary);
-    private static readonly Lead JobTitle = L(JobPreset.BasicLeadPool.JobTitle, Evidence.DataKey.job);
-    private static readonly Lead Fingerprint = L(JobPreset.BasicLeadPool.Fingerprint, Evidence.DataKey.fmName);
-    private static readonly Lead PartnerName = L(JobPreset.BasicLeadPool.PartnersName, Evidence.DataKey.partner);
-    private static readonly Lead Interest = L(JobPreset.BasicLeadPool.Interest, Evidence.DataKey.interest);
-    private static readonly Lead Affliction = L(JobPreset.BasicLeadPool.Affliction, Evidence.DataKey.affliction);
+    private static readonly Lead Notable = NewLead(JobPreset.BasicLeadPool.Notable, Evidence.DataKey.glasses, Evidence.DataKey.beard);
+    private static readonly Lead Shoe = NewLead(JobPreset.BasicLeadPool.Shoes, Evidence.DataKey.shoeSize);
+    private static readonly Lead Blood = NewLead(JobPreset.BasicLeadPool.Blood, Evidence.DataKey.bloodType);
+    private static readonly Lead Age = NewLead(JobPreset.BasicLeadPool.Age, Evidence.DataKey.age);
+    private static readonly Lead Salary = NewLead(JobPreset.BasicLeadPool.Salary, Evidence.DataKey.salary);
+    private static readonly Lead JobTitle = NewLead(JobPreset.BasicLeadPool.JobTitle, Evidence.DataKey.job);
+    private static readonly Lead Fingerprint = NewLead(JobPreset.BasicLeadPool.Fingerprint, Evidence.DataKey.fmName);
+    private static readonly Lead PartnerName = NewLead(JobPreset.BasicLeadPool.PartnersName, Evidence.DataKey.partner);
+    private static readonly Lead Interest = NewLead(JobPreset.BasicLeadPool.Interest, Evidence.DataKey.interest);
+    private static readonly Lead Affliction = NewLead(JobPreset.BasicLeadPool.Affliction, Evidence.DataKey.affliction);
 
     private static readonly Lead[] WorkPalette = new[] { Hair, Eyes, Build, Height, Notable, Salary, JobTitle, Age };
     /// <summary>
@@ -332,9 +332,9 @@ internal static class CaseDesign
         }
     }
 
-    private static void Log(SideJob job, int pool, System.Collections.Generic.List<Lead> chosen, Result result)
+    private static void Log(SideJob job, int poolSize, System.Collections.Generic.List<Lead> chosen, Result result)
     {
-        Plugin.Log.LogInfo($"Job {job.jobID} ({job.preset.name}): {result} in a pool of {pool}, leads {string.Join(", ", chosen.ConvertAll(lead => lead.Tag.ToString()))}");
+        Plugin.Log.LogInfo($"Job {job.jobID} ({job.preset.name}): {result} in a pool of {poolSize}, leads {string.Join(", ", chosen.ConvertAll(lead => lead.Tag.ToString()))}");
     }
 
     private static void Shuffle(System.Collections.Generic.List<Lead> list)
@@ -474,7 +474,7 @@ internal static class CaseDesign
         return false;
     }
 
-    private static Lead L(JobPreset.BasicLeadPool tag, params Evidence.DataKey[] keys)
+    private static Lead NewLead(JobPreset.BasicLeadPool tag, params Evidence.DataKey[] keys)
     {
         return new Lead { Tag = tag, Keys = keys };
     }
