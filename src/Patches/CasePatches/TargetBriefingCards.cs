@@ -130,24 +130,24 @@ namespace SideStreet.Patches.CasePatches {
                 SideJob job = toCase.job;
                 // Substitution only happens inside ApplyLeads for jobs with a target that has
                 // evidence.
-                bool lead = applyingLeads
+                bool substituting = applyingLeads
                     && job?.purp != null
                     && job.purp.evidenceEntry != null;
-                if (lead) {
+                if (substituting) {
                     // Other leads are pinned as usual and linked to the briefing afterwards
                     if (ev.evID != job.purp.evidenceEntry.evID) {
                         alsoPinned.Add(new PinnedLead { Evidence = ev, Keys = evKeys, FactName = RelationshipFact(job, ev) });
                     } else {
-                        Evidence lead2 = TargetBriefings.For(job);
-                        if (lead2 != null) {
+                        Evidence briefing = TargetBriefings.For(job);
+                        if (briefing != null) {
                             // On hard cases the briefing is pinned with its description shown.
                             // This adds to the caller's key list itself.
                             if (job.preset != null && job.preset.difficultyTag == JobPreset.DifficultyTag.Hard && !evKeys.Contains(Evidence.DataKey.description)) {
                                 evKeys.Add(Evidence.DataKey.description);
                             }
                             // ev is by ref, so the game pins the briefing in place of the target.
-                            ev = lead2;
-                            pinnedBriefing = lead2;
+                            ev = briefing;
+                            pinnedBriefing = briefing;
                             // Kept so the facts link from the same keys the card was pinned with.
                             briefingKeys = evKeys;
                         }
