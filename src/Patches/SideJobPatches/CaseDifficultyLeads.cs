@@ -92,12 +92,12 @@ internal static class CaseDifficultyLeads
         private static void Rewrite(JobPreset preset, Evidence.DataKey[] vanillaKeys, Evidence.DataKey newKey,
                                    string reveal, JobPreset.LeadEvidence vanillaPin, JobPreset.LeadEvidence newPin)
         {
-            JobPreset.StartingLead alias = FindLead(preset, JobPreset.LeadEvidence.CallbackSuspect);
+            JobPreset.StartingLead callback = FindLead(preset, JobPreset.LeadEvidence.CallbackSuspect);
             JobPreset.StartingLead replaced = FindLead(preset, vanillaPin);
             // The edit goes ahead only if the callback lead holds every vanilla key and the pinned
             // lead exists; otherwise nothing is changed.
-            bool shaped = alias?.keys != null && replaced != null;
-            foreach (Evidence.DataKey vanilla in vanillaKeys) shaped = shaped && alias.keys.Contains(vanilla);
+            bool shaped = callback?.keys != null && replaced != null;
+            foreach (Evidence.DataKey vanilla in vanillaKeys) shaped = shaped && callback.keys.Contains(vanilla);
 
             if (!shaped)
             {
@@ -110,14 +110,14 @@ internal static class CaseDifficultyLeads
             {
                 // The keys are removed only after the whole shape has been checked, so a preset is
                 // never left half rewritten.
-                alias.keys.Remove(vanilla);
+                callback.keys.Remove(vanilla);
             }
             // The contains checks keep keys and facts unique.
-            if (!alias.keys.Contains(newKey)) alias.keys.Add(newKey);
+            if (!callback.keys.Contains(newKey)) callback.keys.Add(newKey);
             if (reveal != null)
             {
-                alias.factsReveal ??= new Il2CppSystem.Collections.Generic.List<string>();
-                if (!alias.factsReveal.Contains(reveal)) alias.factsReveal.Add(reveal);
+                callback.factsReveal ??= new Il2CppSystem.Collections.Generic.List<string>();
+                if (!callback.factsReveal.Contains(reveal)) callback.factsReveal.Add(reveal);
             }
 
             if (newPin == vanillaPin)
