@@ -41,7 +41,7 @@ namespace SideStreet.Core {
 
             // Unaccepted warrants without a posted note are all ended; of the rest,
             // one away from the player's current location is retired at random
-            List<SideJob> retiree = new List<SideJob>();
+            List<SideJob> retirees = new List<SideJob>();
             List<SideJob> stuck = new List<SideJob>();
 
             for (int t = 0; t < controller.jobTracking.Count; t++) {
@@ -58,7 +58,7 @@ namespace SideStreet.Core {
                     if (entry.post == null) { stuck.Add(entry); continue; }
                     if (!CanRetire(entry))
                         continue;
-                    retiree.Add(entry);
+                    retirees.Add(entry);
                 }
             }
 
@@ -67,11 +67,11 @@ namespace SideStreet.Core {
             if (stuck.Count > 0)
                 Plugin.Log.LogWarning($"Cleared {stuck.Count} warrant(s) that could not be placed");
 
-            if (retiree.Count == 0)
+            if (retirees.Count == 0)
                 return false;
 
             // One warrant per pass, chosen at random from the eligible ones.
-            retiree[Toolbox.Instance.Rand(0, retiree.Count)].End();
+            retirees[Toolbox.Instance.Rand(0, retirees.Count)].End();
             return true;
         }
 
