@@ -62,7 +62,7 @@ namespace SideStreet.Patches.SideJobPatches {
 
                 // Noted before the disk is overwritten, so a vanilla disk that is replaced by no
                 // disk still has its payout recalculated.
-                bool keepDisk = !string.IsNullOrEmpty(__instance.rewardSyncDisk);
+                bool hadDisk = !string.IsNullOrEmpty(__instance.rewardSyncDisk);
                 string theme;
                 if (Plugin.Instance.Config.PatchEnableThematicSyncDisks && SyncDiskThemes.Handles(__instance.preset))
                     theme = Toolbox.Instance.Rand(0f, 1f) < DiskChance ? SyncDiskThemes.Choose(__instance) : null;
@@ -71,7 +71,7 @@ namespace SideStreet.Patches.SideJobPatches {
                 __instance.rewardSyncDisk = theme;
 
                 // Only touch the payout when a disk was or is part of the reward
-                if (keepDisk || !string.IsNullOrEmpty(theme))
+                if (hadDisk || !string.IsNullOrEmpty(theme))
                     AdjustQuestions(__instance, !string.IsNullOrEmpty(theme));
 
                 // The vial is only offered on jobs without a disk, and is kept in save data by job
