@@ -122,7 +122,7 @@ internal static class TargetBriefings
             {
                 continue;
             }
-            _ = Create(entry.EvidenceID, who);
+            Create(entry.EvidenceID, who);
         }
     }
 

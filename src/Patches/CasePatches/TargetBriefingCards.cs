@@ -89,8 +89,7 @@ namespace SideStreet.Patches.CasePatches {
                     // first.
                     if (!left.isFound)
                         left.SetFound(true);
-                    string fact = alsoPinned[i].FactName;
-                    creator.CreateFact(fact, pinnedBriefing, left, null, null, true, null, briefingKeys, alsoPinned[i].Keys, true);
+                    creator.CreateFact(alsoPinned[i].FactName, pinnedBriefing, left, null, null, true, null, briefingKeys, alsoPinned[i].Keys, true);
                 }
                 alsoPinned.Clear();
             }

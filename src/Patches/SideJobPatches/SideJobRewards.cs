@@ -156,8 +156,7 @@ namespace SideStreet.Patches.SideJobPatches {
 
                 // Unlocked so the player can take the vial out.
                 mailbox.SetLockedState(false, null, false, true);
-                FurnitureLocation mailboxSlot;
-                Interactable placed = mailbox.node.gameLocation.PlaceObject(vial, job.poster, job.poster, Player.Instance, out mailboxSlot);
+                Interactable placed = mailbox.node.gameLocation.PlaceObject(vial, job.poster, job.poster, Player.Instance, out _);
                 placed?.SetOwner(Player.Instance, true);
                 return placed;
             }
