@@ -120,7 +120,7 @@ namespace SideStreet.Patches.CasePatches {
 
         // During ApplyLeads the target's pin becomes its briefing card and every
         // other pin is noted for linking; a briefing already on the board is not pinned again
-        [HarmonyPatch(typeof(CasePanelController), "PinToCasePanel", new System.Type[] { typeof(Case), typeof(Evidence), typeof(Il2CppSystem.Collections.Generic.List<Evidence.DataKey>), typeof(System.Boolean), typeof(UnityEngine.Vector2), typeof(System.Boolean) })]
+        [HarmonyPatch(typeof(CasePanelController), "PinToCasePanel", new System.Type[] { typeof(Case), typeof(Evidence), typeof(Il2CppSystem.Collections.Generic.List<Evidence.DataKey>), typeof(bool), typeof(UnityEngine.Vector2), typeof(bool) })]
         internal static class PinBriefing {
             [HarmonyPrefix]
             static bool Prefix(Case toCase, ref Evidence ev, Il2CppSystem.Collections.Generic.List<Evidence.DataKey> evKeys) {
