@@ -69,14 +69,15 @@ namespace SideStreet.Patches.SideJobPatches {
                 else
                     theme = __instance.rewardSyncDisk;
                 __instance.rewardSyncDisk = theme;
+                bool hasDisk = !string.IsNullOrEmpty(theme);
 
                 // Only touch the payout when a disk was or is part of the reward
-                if (hadDisk || !string.IsNullOrEmpty(theme))
-                    AdjustQuestions(__instance, !string.IsNullOrEmpty(theme));
+                if (hadDisk || hasDisk)
+                    AdjustQuestions(__instance, hasDisk);
 
                 // The vial is only offered on jobs without a disk, and is kept in save data by job
                 // ID.
-                if (string.IsNullOrEmpty(theme) && Toolbox.Instance.Rand(0f, 1f) < VialChance)
+                if (!hasDisk && Toolbox.Instance.Rand(0f, 1f) < VialChance)
                     SideStreetSaveData.State.VialJobs.Add(__instance.jobID);
             }
 
